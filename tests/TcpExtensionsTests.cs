@@ -13,15 +13,17 @@ public class TcpExtensionsTests
         listener.Start();
         using var client = new TcpClient();
         client.Connect((IPEndPoint)listener.LocalEndpoint);
-        var socket = (Socket)Run(() => listener.AcceptSocketAbortable());
+        Func<object> accept = () => listener.AcceptSocketAbortable();
+        var socket = (Socket)Run(accept);
         client.Client.Send(new byte[] { 1, 2, 3 });
         var buf = new byte[3];
-        Assert.Equal(2, Run(() => socket.ReceiveAbortable(buf, 2, SocketFlags.None)));
-        Assert.Equal(1, Run(() => socket.ReceiveAbortable(buf, 2, SocketFlags.None)));
+        Func<object> receive = () => socket.ReceiveAbortable(buf, 2, SocketFlags.None);
+        Assert.Equal(2, Run(receive));
+        Assert.Equal(1, Run(receive));
         Assert.Equal(new byte[] { 3, 2, 0 }, buf);
-        Assert.IsAssignableFrom<Exception>(Run(() => socket.ReceiveAbortable(buf, 2, SocketFlags.None), _ => socket.Close()));
-        Assert.IsType<ThreadInterruptedException>(Run(() => listener.AcceptSocketAbortable(), thread => thread.Interrupt()));
-        Assert.IsAssignableFrom<Exception>(Run(() => listener.AcceptSocketAbortable(), _ => listener.Stop()));
+        Assert.IsAssignableFrom<Exception>(Run(receive, _ => socket.Close()));
+        Assert.IsType<ThreadInterruptedException>(Run(accept, thread => thread.Interrupt()));
+        Assert.IsAssignableFrom<Exception>(Run(accept, _ => listener.Stop()));
     }
 
     static object Run(Func<object> wait, Action<Thread> end = null)
