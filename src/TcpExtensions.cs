@@ -10,8 +10,6 @@ public static class TcpExtensions
 
         var clientConnected = new System.Threading.ManualResetEvent(false);
 
-        clientConnected.Reset();
-
         tcpListener.BeginAcceptSocket(asyncResult =>
         {
             try
@@ -38,8 +36,6 @@ public static class TcpExtensions
         Exception exception = null;
 
         var clientReceived = new System.Threading.ManualResetEvent(false);
-
-        clientReceived.Reset();
 
         s.BeginReceive(buf, 0, size, socketFlags, asyncResult =>
         {
