@@ -1,5 +1,6 @@
 using System;
 using System.Net.Sockets;
+using System.Threading;
 
 public static class TcpExtensions
 {
@@ -8,7 +9,7 @@ public static class TcpExtensions
         Socket socket = null;
         Exception exception = null;
 
-        var clientConnected = new System.Threading.ManualResetEvent(false);
+        var clientConnected = new ManualResetEvent(false);
 
         tcpListener.BeginAcceptSocket(asyncResult =>
         {
@@ -35,7 +36,7 @@ public static class TcpExtensions
         int ret = 0;
         Exception exception = null;
 
-        var clientReceived = new System.Threading.ManualResetEvent(false);
+        var clientReceived = new ManualResetEvent(false);
 
         s.BeginReceive(buf, 0, size, socketFlags, asyncResult =>
         {
